@@ -9,7 +9,7 @@ using Autodesk.C4R.Client.Analytics.Model;
 using Autodesk.C4R.Client.FeatureFlags;
 using Autodesk.C4R.Client.FeatureFlags.Model;
 using Autodesk.Revit.C4R;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
