@@ -65,7 +65,7 @@ namespace SkyscraperClientHost.Util
                                             if(!File.Exists(filePath))
                                             {
                                                 SimpleLog.Message("SkyscraperClientHost", $"UpiConfig: {filePath} not found, trying parent directory");
-                                                filePath = (path + upiPath.Remove(0, 3));
+                                                filePath = (path + "\\" + upiPath.Remove(0, 3));
                                             }
                                             // Uses the file version of the referenced DLL; when
                                             // several entries match, the last one wins.

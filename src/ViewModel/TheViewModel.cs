@@ -39,6 +39,10 @@ namespace SkyscraperClientHost.ViewModel
             if (parameterString == null)
                 return DependencyProperty.UnsetValue;
 
+            // An unchecked button leaves the value to the one that is checked.
+            if (Equals(value, false))
+                return Binding.DoNothing;
+
             return Enum.Parse(targetType, parameterString);
         }
     }
