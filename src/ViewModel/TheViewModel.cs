@@ -16,7 +16,7 @@ namespace SkyscraperClientHost.ViewModel
     /// Returns true when the bound enum value equals the member named by the string parameter. For
     /// example, Disabled with the parameter "Disabled" gives true.
     /// </summary>
-    public class BoolInverter : IValueConverter {
+    public class EnumToBoolConverter : IValueConverter {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             String parameterString = parameter as String;
