@@ -118,8 +118,7 @@ namespace SkyscraperClientHost
         /// </summary>
         public bool IsEnabled(string featureName, string namespaceName, string userId, bool defaultValue)
         {
-            String s = featureName + " " + namespaceName + " " + userId + " " + defaultValue.ToString();
-            SimpleLog.Message("SkyscraperClientHost.IsEnabled","Input arguments: " + s);
+            SimpleLog.Message("SkyscraperClientHost.IsEnabled","Input arguments: " + featureName + " " + namespaceName + " " + userId + " " + defaultValue.ToString());
 
             var request = new FeatureFlagsEnabledRequest(featureName, namespaceName, defaultValue);
             if (!m_initialized)
@@ -195,7 +194,7 @@ namespace SkyscraperClientHost
             var task = m_analyticsClient.LogAnalytics(request);
             // Runs only when the task faults; successful and cancelled sends are not logged. It
             // reads m_isDebug at the time it runs, which may be after the restore below.
-            var continuation = task.ContinueWith(t =>
+            task.ContinueWith(t =>
             {
                 string message = "";
                 if(t.Exception != null)
@@ -214,9 +213,9 @@ namespace SkyscraperClientHost
 
             foreach (var hub in fluentHubs)
             {
-                var v1Name = (string)null;
-                var v1Id = (string)null;
-                var v1ProjectId = (string)null;
+                string v1Name = null;
+                string v1Id = null;
+                string v1ProjectId = null;
 
                 result.Add(new BimHub(v1ProjectId, v1Name, v1Id));
             }

@@ -54,8 +54,7 @@ namespace SkyscraperClientHost
             {
                 if (IsLibraryLoadRequested(assemblyResolveEventArgs, dllName))
                 {
-                    Assembly assembly = LocalLoad(dllName);
-                    return assembly;
+                    return LocalLoad(dllName);
                 }
             }
 
